@@ -217,7 +217,7 @@ class MainForm : Form //mainform inherits form
         string inputurl = urltext.Text;
         // The "--" ends option parsing, so an address that starts with "-" is taken as the URL and
         // not as an option.
-        string youtube_dl_params = " -o " + QuoteArgument(outtext + "%(title)s.%(ext)s.") + " -- " + QuoteArgument(inputurl); // youtube dl parameters
+        string youtube_dl_params = " -o " + QuoteArgument(outtext + "%(title)s.%(ext)s") + " -- " + QuoteArgument(inputurl); // youtube dl parameters
         string wget_params = "--directory-prefix=" + QuoteArgument(outtext) + " -- " + QuoteArgument(inputurl); // wget parameters
         // Every branch sets notDone to false, so the body runs exactly once per click.
         while(notDone)
@@ -238,7 +238,7 @@ class MainForm : Form //mainform inherits form
             else if (combobox.SelectedIndex == 1) // Youtube Download
             {
                 Process exec_youtube_dl = new Process();
-                youtube_dl_params = " -o " + QuoteArgument(outtext + "%(title)s.%(ext)s.") + " -- " + QuoteArgument(inputurl);
+                youtube_dl_params = " -o " + QuoteArgument(outtext + "%(title)s.%(ext)s") + " -- " + QuoteArgument(inputurl);
                 exec_youtube_dl.StartInfo.UseShellExecute = false;
                 exec_youtube_dl.StartInfo.FileName = "youtube-dl.exe";
                 exec_youtube_dl.StartInfo.Arguments = youtube_dl_params;
