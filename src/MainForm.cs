@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.Drawing;
+using System.IO;
 using System.Text;
 using System.Windows.Forms;
 
@@ -131,9 +132,9 @@ class MainForm : Form //mainform inherits form
         DialogResult result = pancakes.ShowDialog();
         if(result == DialogResult.OK)
         {
-            // The trailing backslash lets the output template be appended directly; choosing C:\dl
-            // gives C:\dl\ and then C:\dl\%(title)s... for the video download.
-            outputtext.Text = pancakes.SelectedPath + "\\";
+            // The trailing directory separator lets the output template be appended directly; on
+            // Windows choosing C:\dl gives C:\dl\ and then C:\dl\%(title)s... for the video download.
+            outputtext.Text = pancakes.SelectedPath + Path.DirectorySeparatorChar;
         }
     }
 
