@@ -140,35 +140,47 @@ class MainForm : Form //mainform inherits form
 
     private void dialog_MouseEnter(object sender, EventArgs e)
     {
+        Image old = dialog.Image;
         dialog.Image = new Bitmap("./Resources/sdb2.png");
+        old.Dispose();
     }
 
     private void dialog_MouseLeave(object sender, EventArgs e)
     {
+        Image old = dialog.Image;
         dialog.Image = new Bitmap("./Resources/sdb1.png");
+        old.Dispose();
     }
 
     private void accept_MouseEnter(object sender, EventArgs e)
     {
+        Image old = accept.Image;
         accept.Image = new Bitmap("./Resources/rb2.png");
+        old.Dispose();
         accept.ForeColor = Color.White;
     }
 
     private void exit_MouseEnter(object sender, EventArgs e)
     {
+        Image old = exit.Image;
         exit.Image = new Bitmap("./Resources/rb2.png");
+        old.Dispose();
         exit.ForeColor = Color.White;
     }
 
     private void accept_MouseLeave(object sender, EventArgs e)
     {
+        Image old = accept.Image;
         accept.Image = new Bitmap("./Resources/rb1.png");
+        old.Dispose();
         accept.ForeColor = Color.Black;
     }
 
     private void exit_MouseLeave(object sender, EventArgs e)
     {
+        Image old = exit.Image;
         exit.Image = new Bitmap("./Resources/rb1.png");
+        old.Dispose();
         exit.ForeColor = Color.Black;
     }
 
@@ -234,6 +246,7 @@ class MainForm : Form //mainform inherits form
                 exec_wget.StartInfo.FileName = "wget.exe";
                 exec_wget.StartInfo.Arguments = wget_params;
                 exec_wget.Start();
+                exec_wget.Dispose();
                 notDone = false;
             }
             else if (combobox.SelectedIndex == 1) // Youtube Download
@@ -244,6 +257,7 @@ class MainForm : Form //mainform inherits form
                 exec_youtube_dl.StartInfo.FileName = "youtube-dl.exe";
                 exec_youtube_dl.StartInfo.Arguments = youtube_dl_params;
                 exec_youtube_dl.Start();
+                exec_youtube_dl.Dispose();
                 notDone = false;
             }
             else
