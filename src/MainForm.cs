@@ -17,7 +17,7 @@ class MainForm : Form //mainform inherits form
     private TextBox outputtext = new TextBox();
     private Label output = new Label(); // label output
     private ComboBox combobox = new ComboBox();
-    private FolderBrowserDialog pancakes = new FolderBrowserDialog(); // picks the folder for file downloads
+    private FolderBrowserDialog folderdialog = new FolderBrowserDialog(); // picks the folder for file downloads
 
     public MainForm() {
         Text = "GooeyCL";
@@ -128,13 +128,13 @@ class MainForm : Form //mainform inherits form
     private void dialog_Click(object sender, EventArgs e)
     {
         // A new dialog is made on each click, replacing the one created with the field.
-        pancakes = new FolderBrowserDialog();
-        DialogResult result = pancakes.ShowDialog();
+        folderdialog = new FolderBrowserDialog();
+        DialogResult result = folderdialog.ShowDialog();
         if(result == DialogResult.OK)
         {
             // The trailing directory separator lets the output template be appended directly; on
             // Windows choosing C:\dl gives C:\dl\ and then C:\dl\%(title)s... for the video download.
-            outputtext.Text = pancakes.SelectedPath + Path.DirectorySeparatorChar;
+            outputtext.Text = folderdialog.SelectedPath + Path.DirectorySeparatorChar;
         }
     }
 
