@@ -252,7 +252,6 @@ class MainForm : Form //mainform inherits form
             else if (combobox.SelectedIndex == 1) // Youtube Download
             {
                 Process exec_youtube_dl = new Process();
-                youtube_dl_params = " -o " + QuoteArgument(outtext + "%(title)s.%(ext)s") + " -- " + QuoteArgument(inputurl);
                 exec_youtube_dl.StartInfo.UseShellExecute = false;
                 exec_youtube_dl.StartInfo.FileName = "youtube-dl.exe";
                 exec_youtube_dl.StartInfo.Arguments = youtube_dl_params;
