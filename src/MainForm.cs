@@ -45,8 +45,8 @@ class MainForm : Form //mainform inherits form
         dialog.Location = new Point(400, 49);
 
         output = new Label();
-        // Alpha 0 makes the label background fully transparent over the form's background image.
-        output.BackColor = Color.FromArgb(0, 255, 255, 255);
+        // A transparent background lets the form's background image show through the label.
+        output.BackColor = Color.Transparent;
         output.ForeColor = Color.White;
         output.Location = new Point(12, 52);
         output.AutoSize = true;
@@ -66,7 +66,7 @@ class MainForm : Form //mainform inherits form
         urltext.BorderStyle= BorderStyle.FixedSingle;
 
         url = new Label();
-        url.BackColor = Color.FromArgb(0, 255, 255, 255);
+        url.BackColor = Color.Transparent;
         url.ForeColor = Color.White;
         url.AutoSize = true;
         // Setting Parent adds the label to this form's controls, which is why url is not in the
